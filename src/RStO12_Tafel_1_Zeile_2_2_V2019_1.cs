@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.IO;
 using System.CodeDom.Compiler;
+using System.Linq;
 using Microsoft.CSharp;
 
 namespace Subassembly
@@ -38,8 +39,7 @@ namespace Subassembly
             }
             else
             {
-                // If the library exists but the template is gone, the constructor returns before
-                // loading, so the handlers stay null.
+                // If the library exists but the template is gone, the existing library is loaded.
                 if (File.Exists(templateFile))
                 {
                     DateTime dllTime = File.GetLastWriteTime(dll);
@@ -54,8 +54,7 @@ namespace Subassembly
                 }
                 else
                 {
-                    //template is lost, return
-                    return;
+                    //template is lost, keep the existing library
                 }
             }
 
@@ -98,7 +97,7 @@ namespace Subassembly
             {
                 Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
                 // The name must match the class name substituted into the template above; with
-                // throwOnError true, a missing type throws here and leaves every handler unset.
+                // throwOnError true, a missing type throws here and is reported below.
                 Type type = proxyAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_1_Zeile_2_2_V2019_1", true);
                 
                 _DrawMethod = type.GetMethod("Draw");
@@ -109,8 +108,9 @@ namespace Subassembly
                 // The instance is created last, only after all four methods were looked up.
                 _subassemblyProxy = Activator.CreateInstance(type);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new ApplicationException("Failed to load the proxy library " + dllFile, e);
             }
         }
 
@@ -136,7 +136,8 @@ namespace Subassembly
                 {
                     // This throws inside the static constructor, so any later use of this class
                     // raises TypeInitializationException.
-                    throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine
+                        + string.Join(Environment.NewLine, cr.Errors.Cast<CompilerError>()));
                 }
             }
         }

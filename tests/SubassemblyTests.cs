@@ -72,7 +72,7 @@ public class SubassemblyTests
     }
 
     [Fact]
-    public void TemplateGoneLeavesTheHandlersUnset()
+    public void TemplateGoneKeepsTheExistingProxy()
     {
         string folder = NewFolder();
         Run(folder, "Draw", out _);
@@ -80,9 +80,8 @@ public class SubassemblyTests
 
         string output = Run(folder, "Draw", out int exitCode);
 
-        Assert.NotEqual(0, exitCode);
-        Assert.Contains("NullReferenceException", output);
-        Assert.DoesNotContain("ed2fffbfd2054a52a8d05e2be4537596 13.0.613.0", output);
+        Assert.Equal(0, exitCode);
+        Assert.Equal("RStO12_Tafel_1_Zeile_2_2_V2019_1.Draw ed2fffbfd2054a52a8d05e2be4537596 13.0.613.0", output.Trim());
     }
 
     [Fact]
