@@ -14,10 +14,10 @@ namespace Subassembly
         /// Static, so all instances share one proxy object, loaded once by the static constructor.
         /// </summary>
         static object _subassemblyProxy = null;
-        static System.Reflection.MethodInfo _DrawMethod = null;
-        static System.Reflection.MethodInfo _GetLogicalNamesMethod = null;
-        static System.Reflection.MethodInfo _GetInputParametersMethod = null;
-        static System.Reflection.MethodInfo _GetOutputParametersMethod = null;
+        static MethodInfo _DrawMethod = null;
+        static MethodInfo _GetLogicalNamesMethod = null;
+        static MethodInfo _GetInputParametersMethod = null;
+        static MethodInfo _GetOutputParametersMethod = null;
 
         /// <summary>
         /// Create the proxy(wrapper) dll and initialize delegate.
@@ -126,7 +126,7 @@ namespace Subassembly
             var cp = new CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false;
 
-            using (var compiler = new Microsoft.CSharp.CSharpCodeProvider())
+            using (var compiler = new CSharpCodeProvider())
             {
                 // start compiling
                 CompilerResults cr = compiler.CompileAssemblyFromSource(cp, sourceCodes);
